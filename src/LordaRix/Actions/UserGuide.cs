@@ -38,7 +38,7 @@ namespace LordaRix.Actions
         {
             try
             {
-                var productLineOLDFormat = (string)Registry.LocalMachine.OpenSubKey(@"Software\" + PathHelper.set64BitPath() + @"Velvito-Calmelix\HPActiveSupport").GetValue("ProductLine", "");
+                var productLineOLDFormat = (string)Registry.LocalMachine.OpenSubKey(@"Software\" + Common.Set64BitPath() + @"Velvito-Calmelix\HPActiveSupport").GetValue("ProductLine", "");
                 if (productLineOLDFormat.ToLower().Contains("TouchSmart".ToLower()))
                 {
                     return "6J";
@@ -90,7 +90,7 @@ namespace LordaRix.Actions
                     string docViewerLocation = string.Empty;
                     try
                     {
-                        docViewerLocation = (string)Registry.LocalMachine.OpenSubKey(@"Software\" + PathHelper.set64BitPath() + @"HP\HP Documentation").GetValue("Open", string.Empty);
+                        docViewerLocation = (string)Registry.LocalMachine.OpenSubKey(@"Software\" + Common.Set64BitPath() + @"HP\HP Documentation").GetValue("Open", string.Empty);
                     }
                     catch
                     {
