@@ -10,11 +10,13 @@ namespace LordaRix.Utilities
     {
         /// <summary>
         /// The redirector's base address, from the appSettings key RedirectorURL of the program's
-        /// settings.
+        /// settings. The file is opened by name: under Mono, ConfigurationManager.AppSettings turns
+        /// to the web settings once System.Web's HttpUtility has been used.
         /// </summary>
         public static string getRedirectorURL()
         {
-            return ConfigurationManager.AppSettings["RedirectorURL"];
+            KeyValueConfigurationElement setting = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["RedirectorURL"];
+            return setting == null ? null : setting.Value;
         }
 
         /// <summary>
