@@ -56,14 +56,14 @@ namespace LordaRix.Tests
         [Fact]
         public void Options_NoEncodeAndSerialWithoutValue()
         {
-            string url = Run("/RegURL", "Support", "/SN", "/Search", "fan", "/NoEncode");
+            string url = Run("/RegURL", "Support", "/SN", "/Search", "no power & fan", "/NoEncode");
 
             Assert.True(Parser.doNotneedencode);
             Assert.True(Parser.IsSendingSerialNumber);
             Assert.Null(Parser.serialNumber);
             // WMI throws under Mono, so the local serial number is empty.
             Assert.Contains("&SerialNumber=&PName=", url);
-            Assert.Contains("&Search=fan&", url);
+            Assert.Contains("&Search=no power & fan&", url);
         }
 
         [Fact]
