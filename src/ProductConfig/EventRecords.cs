@@ -11,12 +11,14 @@ namespace ProductConfig
         public static IEnumerable<EventRecord> GetEventRecords(string logName, string query)
         {
             var path = new EventLogQuery(logName, PathType.LogName, query);//The second parameter is to indicate if the ’eventlog’ stands for a .evtx file path
-            var logReader = new EventLogReader(path);
-            var eventInstance = logReader.ReadEvent();
-            while (eventInstance != null)
+            using (var logReader = new EventLogReader(path))
             {
-                yield return eventInstance;
-                eventInstance = logReader.ReadEvent();
+                var eventInstance = logReader.ReadEvent();
+                while (eventInstance != null)
+                {
+                    yield return eventInstance;
+                    eventInstance = logReader.ReadEvent();
+                }
             }
         }
 
