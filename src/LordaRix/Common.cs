@@ -140,6 +140,7 @@ namespace LordaRix
                             break;
                         }
                     }
+                    key.Close();
                 }
             }
             else
@@ -149,7 +150,12 @@ namespace LordaRix
                 {
                     // The version comes from the file the shortcut points to, not from the .lnk
                     // itself. ProductVersion can be null if the target has no version resource.
-                    version = FileVersionInfo.GetVersionInfo(GetShortcutTarget(path)).ProductVersion;
+                    // A target that can't be read or found leaves the version empty.
+                    string target = GetShortcutTarget(path);
+                    if (File.Exists(target))
+                    {
+                        version = FileVersionInfo.GetVersionInfo(target).ProductVersion;
+                    }
                 }
             }
 
@@ -277,11 +283,14 @@ namespace LordaRix
                 string loggedOnUser = "";
                 // The loop keeps the UserName of the last instance returned. If there are no
                 // instances, the result stays empty.
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_ComputerSystem"));
-                foreach (ManagementObject managementObject in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_ComputerSystem")))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    // If UserName is null, ToString throws and the catch returns NULL.
-                    loggedOnUser = managementObject["UserName"].ToString();
+                    foreach (ManagementObject managementObject in results)
+                    {
+                        // If UserName is null, ToString throws and the catch returns NULL.
+                        loggedOnUser = managementObject["UserName"].ToString();
+                    }
                 }
                 return loggedOnUser;
             }

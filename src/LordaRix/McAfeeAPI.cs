@@ -109,7 +109,7 @@ namespace LordaRix
                         // enum value, while a non-numeric value or a missing attribute throws and
                         // the whole call returns null.
                         retArray[i].Status = (AVProduct.StatusType)Convert.ToInt16(avProds[i].Attributes["product-status"].Value);
-                        retArray[i].SignatureUpToDate = avProds[i].Attributes["product-status"].Value == "1";
+                        retArray[i].SignatureUpToDate = avProds[i].Attributes["signature-status"].Value == "1";
                         if (DebugLog.IsDebug)
                         {
                             DebugLog.LogDebugMessage("the name of avProd is: " + retArray[i].Name, DebugLog.IndentType.None);

@@ -78,6 +78,10 @@ namespace LordaRix.Tests
 
                 Assert.NotEmpty(version);
                 Assert.Equal(FileVersionInfo.GetVersionInfo(target).ProductVersion, version);
+
+                // A shortcut whose target can't be read gives no version.
+                File.WriteAllBytes(Path.Combine(folder, "HP PC Hardware Diagnostics Windows.lnk"), new byte[8]);
+                Assert.Equal("", Common.GetWindiagVersion(false));
             }
             finally
             {

@@ -33,9 +33,9 @@ namespace LordaRix.Tests
         public void GetAVProducts_ListsAVProductsAndGivesTheMatchedOneItsExpiry()
         {
             File.WriteAllText(summaryFile, "<summary>"
-                + "<productdetails product-type=\"AV\" product-name=\"Other Antivirus\" product-status=\"1\" />"
-                + "<productdetails product-type=\"FW\" product-name=\"McAfee Firewall\" product-status=\"0\" />"
-                + "<productdetails product-type=\"AV\" product-name=\"McAfee LiveSafe\" product-status=\"3\" />"
+                + "<productdetails product-type=\"AV\" product-name=\"Other Antivirus\" product-status=\"1\" signature-status=\"0\" />"
+                + "<productdetails product-type=\"FW\" product-name=\"McAfee Firewall\" product-status=\"0\" signature-status=\"1\" />"
+                + "<productdetails product-type=\"AV\" product-name=\"McAfee LiveSafe\" product-status=\"3\" signature-status=\"1\" />"
                 + "</summary>");
             WriteStatus("0", "1", "0", "42");
             McAfeeAPI api = new McAfeeAPI();
@@ -45,9 +45,10 @@ namespace LordaRix.Tests
             Assert.Equal(2, products.Length);
             Assert.Equal("Other Antivirus", products[0].Name);
             Assert.Equal(McAfeeAPI.AVProduct.StatusType.Off, products[0].Status);
-            Assert.True(products[0].SignatureUpToDate);
+            Assert.False(products[0].SignatureUpToDate);
             Assert.Null(products[0].McAfeeStatus);
             Assert.Equal(McAfeeAPI.AVProduct.StatusType.Expired, products[1].Status);
+            Assert.True(products[1].SignatureUpToDate);
             Assert.True(products[1].McAfeeStatus.IsActive);
             Assert.False(products[1].McAfeeStatus.IsPaid);
             Assert.Equal(42, products[1].McAfeeStatus.DaysLeft);

@@ -79,6 +79,18 @@ namespace LordaRix.Tests
         }
 
         [Fact]
+        public void RegURL_MachineDeviceWithoutProductLine_AndNoUserKey_KeepsItsData()
+        {
+            TestRegistry.Set(Registry.LocalMachine, @"Software\" + Wow + @"HP\HPActiveSupport\Devices\REMOTE2",
+                "ProductNumber", "M3C67AA", "ProductName", "Machine Desk", "ProductSeriesOid", "88");
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\HP\HPSF\Devices\REMOTE2", false);
+
+            string url = Run("/RegURL", "Drivers", "REMOTE2");
+
+            Assert.Equal(Redirector + "?PNumber=M3C67AA&PName=Machine+Desk&PL=&Country=DE&Lang=de&Context=Drivers&sOID=88&Source=HPSA9.3&NextUrl=", url);
+        }
+
+        [Fact]
         public void RegURL_DeviceWithoutData_LaunchesTheRedirector()
         {
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\HP\HPSF\Devices\UNKNOWN9", false);

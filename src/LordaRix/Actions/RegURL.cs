@@ -113,7 +113,7 @@ namespace LordaRix.Actions
                 {
                     try
                     {
-                        deviceKey = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + regKey);
+                        deviceKey = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + regKey) ?? deviceKey;
                         if (deviceKey != null)
                         {
                             ProductNumber = (string)deviceKey.GetValue("ProductNumber", string.Empty);
@@ -128,7 +128,7 @@ namespace LordaRix.Actions
                 {
                     try
                     {
-                        deviceKey = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + regKey);
+                        deviceKey = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + regKey) ?? deviceKey;
                         if (deviceKey != null)
                         {
                             ProductName = (string)deviceKey.GetValue("ProductName", string.Empty);
@@ -143,7 +143,7 @@ namespace LordaRix.Actions
                 {
                     try
                     {
-                        deviceKey = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + regKey);
+                        deviceKey = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + regKey) ?? deviceKey;
                         if (deviceKey != null)
                         {
                             PL = (string)deviceKey.GetValue("ProductLineCode", string.Empty);
@@ -158,7 +158,7 @@ namespace LordaRix.Actions
                 {
                     try
                     {
-                        deviceKey = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + regKey);
+                        deviceKey = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + regKey) ?? deviceKey;
                         if (deviceKey != null)
                         {
                             sOID = (string)deviceKey.GetValue("ProductSeriesOid", string.Empty);
@@ -175,7 +175,7 @@ namespace LordaRix.Actions
                     {
                         try
                         {
-                            deviceKey = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + regKey);
+                            deviceKey = Registry.CurrentUser.OpenSubKey(@"Software\HP\HPSF\Devices\" + regKey) ?? deviceKey;
                             if (deviceKey != null)
                             {
                                 RegURL = (string)deviceKey.GetValue(regValueName, string.Empty);
@@ -558,6 +558,7 @@ namespace LordaRix.Actions
                 if (ChomeDriver != null)
                 {
                     locale = ChomeDriver.GetValue("Lang", "").ToString();
+                    ChomeDriver.Close();
                 }
 
                 if (DebugLog.IsDebug)
@@ -676,7 +677,7 @@ namespace LordaRix.Actions
                 if (DebugLog.IsDebug)
                     DebugLog.LogDebugMessage("GetSourceVersion() - Exception: " + ex.Message);
             }
-            return "9.7"; //default value for this version
+            return "HPSA9.7"; //default value for this version
         }
     }
 }
