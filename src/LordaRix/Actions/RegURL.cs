@@ -553,12 +553,12 @@ namespace LordaRix.Actions
 
             try
             {
-                RegistryKey ChomeDriver = Registry.LocalMachine.OpenSubKey(@"Software\" + ((IntPtr.Size == 8) ? "Wow6432Node\\" : "") + @"HP\HPActiveSupport\HPHC");
+                RegistryKey hphcKey = Registry.LocalMachine.OpenSubKey(@"Software\" + ((IntPtr.Size == 8) ? "Wow6432Node\\" : "") + @"HP\HPActiveSupport\HPHC");
 
-                if (ChomeDriver != null)
+                if (hphcKey != null)
                 {
-                    locale = ChomeDriver.GetValue("Lang", "").ToString();
-                    ChomeDriver.Close();
+                    locale = hphcKey.GetValue("Lang", "").ToString();
+                    hphcKey.Close();
                 }
 
                 if (DebugLog.IsDebug)
