@@ -125,10 +125,10 @@ namespace LordaRix
                         if (ret == 0)
                         {
                             XmlDoc.LoadXml(McAfeeProtectionStatusString);
-                            XmlNode statusodd = XmlDoc.DocumentElement.SelectSingleNode("mcafeeSubscriptionstatus/expirydetails");
+                            XmlNode expiryDetails = XmlDoc.DocumentElement.SelectSingleNode("mcafeeSubscriptionstatus/expirydetails");
                             // Without the expirydetails node the product keeps a null
                             // McAfeeStatus, but the array is still returned.
-                            if (statusodd == null)
+                            if (expiryDetails == null)
                             {
                                 ExceptionString = "mcafeeSubscriptionstatus/expirydetails node doesn't exist; Might be an unsupport McAfee suite";
                                 if (DebugLog.IsDebug)
@@ -142,10 +142,10 @@ namespace LordaRix
                                 // Both flags use 0 for false: expired="0" means active and
                                 // trial="0" means paid. The day counts must be integers, or
                                 // Convert throws and the whole array is lost to the catch.
-                                mcAfeeProduct.McAfeeStatus.IsActive = statusodd.Attributes["expired"].Value == "0";
-                                mcAfeeProduct.McAfeeStatus.IsPaid = statusodd.Attributes["trial"].Value == "0";
-                                mcAfeeProduct.McAfeeStatus.DaysSinceExpiry = Convert.ToInt32(statusodd.Attributes["days-since-expiry"].Value);
-                                mcAfeeProduct.McAfeeStatus.DaysLeft = Convert.ToInt32(statusodd.Attributes["days-left"].Value);
+                                mcAfeeProduct.McAfeeStatus.IsActive = expiryDetails.Attributes["expired"].Value == "0";
+                                mcAfeeProduct.McAfeeStatus.IsPaid = expiryDetails.Attributes["trial"].Value == "0";
+                                mcAfeeProduct.McAfeeStatus.DaysSinceExpiry = Convert.ToInt32(expiryDetails.Attributes["days-since-expiry"].Value);
+                                mcAfeeProduct.McAfeeStatus.DaysLeft = Convert.ToInt32(expiryDetails.Attributes["days-left"].Value);
                             }
                         }
                         else
@@ -203,8 +203,8 @@ namespace LordaRix
                 if (ret == 0)
                 {
                     XmlDoc.LoadXml(McAfeeProtectionStatusString);
-                    XmlNode statusodd = XmlDoc.DocumentElement.SelectSingleNode("mcafeeSubscriptionstatus/expirydetails");
-                    if (statusodd == null)
+                    XmlNode expiryDetails = XmlDoc.DocumentElement.SelectSingleNode("mcafeeSubscriptionstatus/expirydetails");
+                    if (expiryDetails == null)
                     {
                         ExceptionString = "mcafeeSubscriptionstatus/expirydetails node doesn't exist; Might be an unsupport McAfee suite";
                         if (DebugLog.IsDebug)
@@ -215,10 +215,10 @@ namespace LordaRix
                     else
                     {
                         retValue = new McAfeeStatusInfo();
-                        retValue.IsActive = statusodd.Attributes["expired"].Value == "0"; // 1 for expired licence
-                        retValue.IsPaid = statusodd.Attributes["trial"].Value == "0";
-                        retValue.DaysSinceExpiry = Convert.ToInt32(statusodd.Attributes["days-since-expiry"].Value);
-                        retValue.DaysLeft = Convert.ToInt32(statusodd.Attributes["days-left"].Value);
+                        retValue.IsActive = expiryDetails.Attributes["expired"].Value == "0"; // 1 for expired licence
+                        retValue.IsPaid = expiryDetails.Attributes["trial"].Value == "0";
+                        retValue.DaysSinceExpiry = Convert.ToInt32(expiryDetails.Attributes["days-since-expiry"].Value);
+                        retValue.DaysLeft = Convert.ToInt32(expiryDetails.Attributes["days-left"].Value);
                     }
                 }
                 else
