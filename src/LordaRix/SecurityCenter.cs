@@ -103,8 +103,7 @@ namespace LordaRix
             // the result is UNKNOWN.
             int outputValue = -1;
 
-            WSC_SECURITY_PROVIDER scValueFromSystem = inputValue;
-            WscGetSecurityProviderHealth((int)scValueFromSystem, ref outputValue);
+            WscGetSecurityProviderHealth((int)inputValue, ref outputValue);
 
             
             // Maps the raw integer back to the enum: 2 gives POOR, while anything outside 0 to 4
