@@ -13,12 +13,12 @@ namespace LordaRix.Tests
         [InlineData("HP TouchSmart 600", "6J")]
         [InlineData("Notebook-kv-Series", "KV")]
         [InlineData("Short", "UN")]
-        public void GetProductLine2_ReadsTheOldProductLine(string productLine, string expected)
+        public void GetProductLine_ReadsTheOldProductLine(string productLine, string expected)
         {
             TestRegistry.Set(Registry.LocalMachine, @"Software\" + Common.Set64BitPath() + @"Velvito-Calmelix\HPActiveSupport",
                 "ProductLine", productLine);
 
-            Assert.Equal(expected, new UserGuide().GetProductLine2());
+            Assert.Equal(expected, new UserGuide().GetProductLine());
         }
 
         [Theory]

@@ -34,7 +34,7 @@ namespace LordaRix.Actions
         /// Gets the product line.
         /// </summary>
         /// <returns></returns>
-        public string GetProductLine2()
+        public string GetProductLine()
         {
             try
             {
@@ -117,7 +117,7 @@ namespace LordaRix.Actions
                         string buildID = string.Empty;
                         try
                         {
-                            buildID = GetProductLine2();
+                            buildID = GetProductLine();
                         }
                         catch
                         {
@@ -236,7 +236,7 @@ namespace LordaRix.Actions
                                 string cultureInfo = CultureInfo.CurrentUICulture.Name.ToLowerInvariant();
                                 foreach (XElement e in fileNames)
                                 {
-                                    fileName = e.Value.ToString();
+                                    fileName = e.Value;
                                     if (fileName == "userguide-" + cultureInfo + ".html")
                                     {
                                         defaultFile = fileName;
@@ -252,7 +252,7 @@ namespace LordaRix.Actions
                                 }
                                 if (string.IsNullOrEmpty(defaultFile))
                                 {
-                                    defaultFile = cm.Element("DefaultFile").Value.ToString();
+                                    defaultFile = cm.Element("DefaultFile").Value;
                                 }
                                 fileFound = true;
                                 break;
