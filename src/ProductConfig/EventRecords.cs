@@ -10,8 +10,8 @@ namespace ProductConfig
     {
         public static IEnumerable<EventRecord> GetEventRecords(string logName, string query)
         {
-            var path = new EventLogQuery(logName, PathType.LogName, query);//The second parameter is to indicate if the ’eventlog’ stands for a .evtx file path
-            using (var logReader = new EventLogReader(path))
+            var logQuery = new EventLogQuery(logName, PathType.LogName, query);//The second parameter is to indicate if the ’eventlog’ stands for a .evtx file path
+            using (var logReader = new EventLogReader(logQuery))
             {
                 var eventInstance = logReader.ReadEvent();
                 while (eventInstance != null)
